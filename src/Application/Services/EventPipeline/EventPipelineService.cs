@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixdalin.Events.Domain.AggregatesModel.EventsAggregate;
+using Ixdalin.Events.Domain.Models;
+
+namespace Ixdalin.Events.Api.Application.Services.EventPipeline
+{
+    internal class EventPipelineService : IEventPipelineService
+    {
+        private readonly IPipelineAction[] _actions;
+
+        /// <summary>
+        /// EventsModule's assembly scan registers every action a second time; each action type runs
+        /// once, in the order of its first registration.
+        /// </summary>
+        public EventPipelineService(IEnumerable<IPipelineAction> actions)
+        {
+            _actions = actions.GroupBy(action => action.GetType()).Select(group => group.First()).ToArray();
+        }
+
+        public async Task<DomainResponse> ProcessAsync(AmsEvent ev, EventProcessingContext context = null)
+        {
+            context ??= new EventProcessingContext();
+            context.Event = ev;
+            foreach (var action in _actions)
+            {
+                await action.ProcessAsync(context, context.Event);
+                if (context.Stopped)
+                {
+                    break;
+                }
+            }
+
+            return new DomainResponse { Processed = !context.Stopped };
+        }
+    }
+}
