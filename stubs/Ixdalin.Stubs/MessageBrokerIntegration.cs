@@ -1,6 +1,6 @@
 // Stand-in for the message-broker integration package: a service names its consumers and endpoints in
 // an IMessageBrokerConfiguration, and AddMessageBroker builds the RabbitMQ bus from it with MassTransit,
-// which starts and stops the bus with the host.
+// which starts the bus before the host's start returns, and stops it with the host.
 using Autofac;
 using MassTransit;
 using MassTransit.AutofacIntegration;
@@ -23,6 +23,7 @@ namespace Ixdalin.MessageBroker.Integration.Configuration
         public static IServiceCollection AddMessageBroker(this IServiceCollection services,
             IMessageBrokerConfiguration configuration, IConfiguration settings)
         {
+            services.Configure<MassTransitHostOptions>(options => options.WaitUntilStarted = true);
             return services.AddMassTransit(x =>
             {
                 configuration.ConfigureContainer(new ContainerBuilderConfigurator(x));

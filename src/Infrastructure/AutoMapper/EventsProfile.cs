@@ -27,7 +27,7 @@ namespace Ixdalin.Events.Api.Infrastructure.AutoMapper
             // each trailing comment names the matching parameter. Division ids have no source on
             // this model and are always sent as null.
             CreateMap<AmsEvent, AmsEventContract>()
-                .ConstructUsing(d => new AmsEventContract(
+                .ConvertUsing(d => new AmsEventContract(
                     d.EventGuid,                // eventGuid
                     d.DomainId,                 // domainId
                     d.EventTypeId,              // eventType
@@ -103,12 +103,12 @@ namespace Ixdalin.Events.Api.Infrastructure.AutoMapper
                 .ForMember(e => e.NextCursor, opt => opt.MapFrom(src => MapCursor(src)));
 
             CreateMap<EventSpecification, AddEventCommand>()
-                .ConstructUsing( spec => MapEventSpecifcation(spec));
+                .ConvertUsing( spec => MapEventSpecifcation(spec));
 
             // Conversion errors reported by AcsEventMapper are passed to ThrowException, so a bad
             // message fails the mapping instead of yielding a partial command.
             CreateMap<AcsEvent, AddEventCommand>()
-                .ConstructUsing(d => (AddEventCommand)AcsEventMapper.Convert(d, ThrowException));    
+                .ConvertUsing(d => (AddEventCommand)AcsEventMapper.Convert(d, ThrowException));    
         }
 
         private static void ThrowException(Exception exc)
@@ -133,8 +133,8 @@ namespace Ixdalin.Events.Api.Infrastructure.AutoMapper
                 spec.DeviceName,
                 spec.DeviceDivisionId,
                 spec.PersonId,
-                spec.PersonFirstName,
                 spec.PersonLastName,
+                spec.PersonFirstName,
                 spec.PersonNo,
                 spec.PersonDivisionId,
                 spec.CredentialId,

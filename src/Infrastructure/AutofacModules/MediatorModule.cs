@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Autofac;
 using Ixdalin.Events.Api.Application.Behaviors;
+using Ixdalin.Events.Api.Application.Commands;
 using FluentValidation;
 using MediatR;
 
@@ -24,6 +25,9 @@ namespace Ixdalin.Events.Api.Infrastructure.AutofacModules
 
             builder.RegisterAssemblyTypes(ThisAssembly)
                    .AsClosedTypesOf(typeof(IRequestHandler<,>));
+            // The scan above skips open generic handlers.
+            builder.RegisterGeneric(typeof(IdentifiedCommandHandler<,>))
+                   .As(typeof(IRequestHandler<,>));
 
             builder.RegisterAssemblyTypes(ThisAssembly)
                    .AsClosedTypesOf(typeof(INotificationHandler<>));
