@@ -48,6 +48,7 @@ namespace Ixdalin.Events.Api.Tests
             DomainId = "IP",
             EventTypeId = eventTypeId,
             DeviceId = "dev-" + Guid.NewGuid(),
+            PersonId = "p-1",
             PersonFirstName = "Ada",
             PersonLastName = "Lovelace",
             PersonDivisionId = "D1",

@@ -45,6 +45,8 @@ namespace Ixdalin.Events.Api.Configuration
                     c => { c.UseConcurrentMessageLimit(10); });
                 ec.ConfigureConsumer<EventsIntegrationRequestConsumer>(context,
                     c => { c.UseConcurrentMessageLimit(10); });
+                ec.ConfigureConsumer<EventsLegacyRequestConsumer>(context,
+                    c => { c.UseConcurrentMessageLimit(10); });
                 ec.ConfigureConsumer<VersionConsumer>(context);
             });
         }
