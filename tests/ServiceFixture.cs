@@ -41,6 +41,8 @@ namespace Ixdalin.Events.Api.Tests
                 await connection.ExecuteAsync($"CREATE DATABASE {database}");
             }
 
+            NpgsqlConnection.ClearAllPools();
+
             await using var events = new NpgsqlConnection(ConnectionString(database));
             await events.ExecuteAsync(await File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
         }

@@ -5,11 +5,16 @@ namespace Ixdalin.Events.Api.Application.Services.ConnectionString
 {
     internal class ConnectionStringProvider : IConnectionStringProvider
     {
+        private readonly IOptions<EventsApiOptions> _options;
+
         public ConnectionStringProvider(IOptions<EventsApiOptions> options)
         {
-            ConnectionString = options.Value.ConnectionString;
+            _options = options;
         }
 
-        public string ConnectionString { get; }
+        /// <summary>
+        /// Read when used, so that the options are checked at start before they are first read.
+        /// </summary>
+        public string ConnectionString => _options.Value.ConnectionString;
     }
 }

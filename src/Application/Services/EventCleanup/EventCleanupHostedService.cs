@@ -15,7 +15,7 @@ namespace Ixdalin.Events.Api.Application.Services.EventCleanup
     internal class EventCleanupHostedService : BackgroundService
     {
         private readonly IEventCleanupService _cleanupService;
-        private readonly EventsApiOptions _options;
+        private readonly IOptions<EventsApiOptions> _options;
         private readonly ILogger<EventCleanupHostedService> _logger;
         private DateTime? _lastDailyRun;
 
@@ -23,20 +23,21 @@ namespace Ixdalin.Events.Api.Application.Services.EventCleanup
             ILogger<EventCleanupHostedService> logger)
         {
             _cleanupService = cleanupService;
-            _options = options.Value;
+            _options = options;
             _logger = logger;
         }
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
+            var options = _options.Value;
             while (!stoppingToken.IsCancellationRequested)
             {
-                if (IsDue(DateTime.Now))
+                if (IsDue(DateTime.Now, options.ExpireTime))
                 {
                     try
                     {
-                        await _cleanupService.CleanupAsync(_options.DaysToKeep, _options.MaxDbUsagePercent,
-                            _options.MaxDbEvents, _options.DeletionSize, _options.DeletionTimeout, stoppingToken);
+                        await _cleanupService.CleanupAsync(options.DaysToKeep, options.MaxDbUsagePercent,
+                            options.MaxDbEvents, options.DeletionSize, options.DeletionTimeout, stoppingToken);
                     }
                     catch (Exception exception) when (!stoppingToken.IsCancellationRequested)
                     {
@@ -44,18 +45,18 @@ namespace Ixdalin.Events.Api.Application.Services.EventCleanup
                     }
                 }
 
-                await Task.Delay(TimeSpan.FromSeconds(_options.ExpireFrequency), stoppingToken);
+                await Task.Delay(TimeSpan.FromSeconds(options.ExpireFrequency), stoppingToken);
             }
         }
 
-        private bool IsDue(DateTime now)
+        private bool IsDue(DateTime now, string expireTime)
         {
-            if (string.IsNullOrEmpty(_options.ExpireTime))
+            if (string.IsNullOrEmpty(expireTime))
             {
                 return true;
             }
 
-            if (now.ToString("HH:mm") != _options.ExpireTime || _lastDailyRun == now.Date)
+            if (now.ToString("HH:mm") != expireTime || _lastDailyRun == now.Date)
             {
                 return false;
             }
