@@ -11,12 +11,11 @@ namespace Ixdalin.Events.Api.Application.Services.EventPipeline
         private readonly IPipelineAction[] _actions;
 
         /// <summary>
-        /// EventsModule's assembly scan registers every action a second time; each action type runs
-        /// once, in the order of its first registration.
+        /// The actions run in registration order until one stops the event.
         /// </summary>
         public EventPipelineService(IEnumerable<IPipelineAction> actions)
         {
-            _actions = actions.GroupBy(action => action.GetType()).Select(group => group.First()).ToArray();
+            _actions = actions.ToArray();
         }
 
         public async Task<DomainResponse> ProcessAsync(AmsEvent ev, EventProcessingContext context = null)
