@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -48,6 +49,25 @@ namespace Ixdalin.Events.Api.Tests
             finally
             {
                 await host.StopAsync();
+            }
+        }
+
+        [Fact]
+        public async Task CleanupJob_WithExpireTime_RunsOnlyWhenTheLocalTimeReachesIt()
+        {
+            if (DateTime.Now.Second > 50)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(61 - DateTime.Now.Second));
+            }
+
+            await using var connection = await NewDatabaseWithEventsAgedAsync(1, 40);
+            foreach (var (expireTime, remaining) in new[] { (DateTime.Now.AddHours(1), 2), (DateTime.Now, 1) })
+            {
+                using var host = ServiceFixture.BuildService(Database, $"--EventsApi:ExpireTime={expireTime:HH:mm}", "--EventsApi:DaysToKeep=30");
+                await host.StartAsync();
+                await Task.Delay(2000);
+                await host.StopAsync();
+                Assert.Equal(remaining, (await AgesAsync(connection)).Length);
             }
         }
 
