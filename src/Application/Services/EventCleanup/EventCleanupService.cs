@@ -50,10 +50,9 @@ namespace Ixdalin.Events.Api.Application.Services.EventCleanup
             if (count > 0 && sizes.Events > share * sizes.Database)
             {
                 // Removing x bytes of events leaves them (E - x) / (D - x) of the database.
-                var bytes = share < 1 ? (sizes.Events - share * sizes.Database) / (1 - share) : 0;
+                var bytes = (sizes.Events - share * sizes.Database) / (1 - share);
                 deleted += await DeleteOldestAsync(connection, DateTimeOffset.MaxValue,
-                    (long)Math.Ceiling(count * Math.Min(1, bytes / sizes.Events)), deletionSize, commandTimeout,
-                    cancellationToken);
+                    (long)Math.Ceiling(count * bytes / sizes.Events), deletionSize, commandTimeout, cancellationToken);
             }
 
             _logger.LogInformation("Event cleanup removed {Deleted} events", deleted);
