@@ -1,10 +1,9 @@
 namespace Ixdalin.Events.Domain.Models
 {
     /// <summary>
-    /// The outcome of processing one event: Processed is false when a pipeline action stopped it.
+    /// The outcome of processing one event.
     /// </summary>
     public class DomainResponse
     {
-        public bool Processed { get; set; }
     }
 }

@@ -31,7 +31,7 @@ namespace Ixdalin.Events.Api.Application.Services.EventPipeline
                 }
             }
 
-            return new DomainResponse { Processed = !context.Stopped };
+            return new DomainResponse();
         }
     }
 }
