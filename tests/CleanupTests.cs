@@ -82,19 +82,20 @@ namespace Ixdalin.Events.Api.Tests
         }
 
         [Fact]
-        public async Task Cleanup_RemovesTheOldestShareOverMaxDbUsagePercent()
+        public async Task Cleanup_RemovesTheOldestEventsWhoseLiveDataIsOverMaxDbUsagePercent_Once()
         {
             await using var connection = await NewDatabaseWithEventsAgedAsync(Enumerable.Range(1, 3000).ToArray());
+            await connection.ExecuteAsync("UPDATE events SET properties = repeat('x', 1000)");
             var share = await connection.QuerySingleAsync<double>(
-                "SELECT 100.0 * pg_total_relation_size('events') / pg_database_size(current_database())");
+                "SELECT 100.0 * sum(pg_column_size(e.*)) / pg_database_size(current_database()) FROM events e");
 
-            await CleanupAsync(100, 99999999);
-            Assert.Equal(3000, (await AgesAsync(connection)).Length);
+            await CleanupAsync((int)(share / 2), 99999999);
+            var ages = await AgesAsync(connection);
             await CleanupAsync((int)(share / 2), 99999999);
 
-            var ages = await AgesAsync(connection);
-            Assert.InRange(ages.Length, 1, 2000);
+            Assert.InRange(ages.Length, 1000, 2000);
             Assert.Equal(Enumerable.Range(1, ages.Length), ages);
+            Assert.Equal(ages, await AgesAsync(connection));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Events.Api.Configuration;
@@ -56,7 +57,7 @@ namespace Ixdalin.Events.Api.Application.Services.EventCleanup
                 return true;
             }
 
-            if (now.ToString("HH:mm") != expireTime || _lastDailyRun == now.Date)
+            if (now.ToString("HH:mm", CultureInfo.InvariantCulture) != expireTime || _lastDailyRun == now.Date)
             {
                 return false;
             }

@@ -40,19 +40,17 @@ namespace Ixdalin.Events.Api.Application.Services.EventCleanup
             deleted += await DeleteOldestAsync(connection, DateTimeOffset.MaxValue, count - maxDbEvents,
                 deletionSize, commandTimeout, cancellationToken);
 
-            // PostgreSQL gives the space of deleted rows back only at VACUUM, so the share is
-            // measured once and turned into a number of events.
-            var sizes = await connection.QuerySingleAsync<(long Events, long Database)>(new CommandDefinition(
-                "SELECT pg_total_relation_size('events'), pg_database_size(current_database())",
+            // The events are measured by their live rows: the database keeps its size after a
+            // delete, so a run right after one that removed events finds them under the share.
+            var sizes = await connection.QuerySingleAsync<(long Count, long Events, long Database)>(new CommandDefinition(
+                "SELECT count(*), coalesce(sum(pg_column_size(e.*)), 0), pg_database_size(current_database()) FROM events e",
                 commandTimeout: commandTimeout, cancellationToken: cancellationToken));
-            count = await CountAsync(connection, commandTimeout, cancellationToken);
             var share = maxDbPercent / 100.0;
-            if (count > 0 && sizes.Events > share * sizes.Database)
+            if (sizes.Events > share * sizes.Database)
             {
-                // Removing x bytes of events leaves them (E - x) / (D - x) of the database.
-                var bytes = (sizes.Events - share * sizes.Database) / (1 - share);
                 deleted += await DeleteOldestAsync(connection, DateTimeOffset.MaxValue,
-                    (long)Math.Ceiling(count * bytes / sizes.Events), deletionSize, commandTimeout, cancellationToken);
+                    (long)Math.Ceiling(sizes.Count * (sizes.Events - share * sizes.Database) / sizes.Events),
+                    deletionSize, commandTimeout, cancellationToken);
             }
 
             _logger.LogInformation("Event cleanup removed {Deleted} events", deleted);
