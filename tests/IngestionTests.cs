@@ -139,7 +139,7 @@ namespace Ixdalin.Events.Api.Tests
         }
 
         [Fact]
-        public async Task PublishCommand_WithoutEventType_FailsValidationAndStoresNothing()
+        public async Task PublishCommand_WithoutEventType_FailsValidationAndStoresNothing_AndIsTakenWhenSentAgainWithIt()
         {
             var spec = NewSpecification(eventTypeId: "");
             await _service.Bus.Publish<IPublishEventCommand>(new { EventSpecification = spec });
@@ -147,6 +147,12 @@ namespace Ixdalin.Events.Api.Tests
 
             Assert.Empty(PublishedOf(spec.EventGuid));
             Assert.Equal(0, await StoredCountAsync(spec.EventGuid));
+            await ServiceFixture.UntilAsync(() => _service.Faults.Any(f => f.Message.EventSpecification.EventGuid == spec.EventGuid));
+
+            spec.EventTypeId = "1001";
+            await _service.Bus.Publish<IPublishEventCommand>(new { EventSpecification = spec });
+            await ServiceFixture.UntilAsync(() => PublishedOf(spec.EventGuid).Length == 1);
+            Assert.Equal(1, await StoredCountAsync(spec.EventGuid));
         }
     }
 }

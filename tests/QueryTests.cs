@@ -73,11 +73,12 @@ namespace Ixdalin.Events.Api.Tests
         }
 
         [Fact]
-        public async Task DialogManagerRequest_MatchesPartOfName_MasksPersonAndLeavesOutDeviceOfOtherDivision()
+        public async Task DialogManagerRequest_MatchesPartOfName_MasksPersonAndAreaWithoutIdAndLeavesOutDeviceOfOtherDivision()
         {
             var user = "User-" + Guid.NewGuid();
             var specs = Enumerable.Range(0, 3).Select(_ => IngestionTests.NewSpecification()).ToArray();
             specs[1].PersonDivisionId = "D2";
+            specs[1].AreaDivisionId = "D2";
             specs[2].DeviceDivisionId = "D2";
             Array.ForEach(specs, spec => spec.UserName = user);
             await StoreAsync(specs);
@@ -89,7 +90,7 @@ namespace Ixdalin.Events.Api.Tests
             });
 
             Assert.Equal(new[] { specs[1].EventGuid, specs[0].EventGuid }, response.Events.Select(e => e.EventGuid));
-            Assert.Equal((Masked, Masked), (response.Events[0].FirstName, response.Events[0].LastName));
+            Assert.Equal((Masked, Masked, Masked), (response.Events[0].FirstName, response.Events[0].LastName, response.Events[0].RoomId));
             Assert.Equal($"{Masked} {Masked} at the gate", response.Events[0].DisplayText);
             Assert.Equal(("Ada", "Lovelace"), (response.Events[1].FirstName, response.Events[1].LastName));
             Assert.Null(response.PagingResponse.Cursor);

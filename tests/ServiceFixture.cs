@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
 using Ixdalin.EventTypes.StandIn;
+using Ixdalin.MessageBroker.Contracts.Commands.Events;
 using Ixdalin.MessageBroker.Contracts.Facts.Versions;
 using MassTransit;
 using Microsoft.Extensions.Configuration;
@@ -27,6 +28,7 @@ namespace Ixdalin.Events.Api.Tests
         public IHost Host { get; private set; }
         public ConcurrentQueue<AmsEventContract> Published { get; } = new();
         public ConcurrentQueue<IVersionFact> VersionFacts { get; } = new();
+        public ConcurrentQueue<Fault<IPublishEventCommand>> Faults { get; } = new();
 
         public static string ConnectionString(string database) =>
             new NpgsqlConnectionStringBuilder(new ConfigurationBuilder()
@@ -61,6 +63,7 @@ namespace Ixdalin.Events.Api.Tests
                 {
                     e.Handler<AmsEventContract>(context => Task.Run(() => Published.Enqueue(context.Message)));
                     e.Handler<IVersionFact>(context => Task.Run(() => VersionFacts.Enqueue(context.Message)));
+                    e.Handler<Fault<IPublishEventCommand>>(context => Task.Run(() => Faults.Enqueue(context.Message)));
                 });
             });
             await Bus.StartAsync();

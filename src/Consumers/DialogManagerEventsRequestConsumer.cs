@@ -63,7 +63,7 @@ namespace Ixdalin.Events.Api.Consumers
                 };
             } catch (Exception exception)
             {
-                _logger.LogError(exception.Message, exception);
+                _logger.LogError(exception, exception.Message);
                 return new EventsRequestResponse
                 {
                     PagingResponse = new PagingResponse(null),

@@ -72,7 +72,7 @@ namespace Ixdalin.Events.Api.Consumers
             {
                 // A failure logs here and returns no events and a null cursor, which the caller
                 // cannot tell apart from a true end of results.
-                _logger.LogError(e.Message, e);
+                _logger.LogError(e, e.Message);
                 result = new EventsRequestResponse
                 {
                     PagingResponse = new PagingResponse(null),

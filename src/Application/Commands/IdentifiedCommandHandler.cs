@@ -47,7 +47,10 @@ namespace Ixdalin.Events.Api.Application.Commands
                 }
                 catch
                 {
-                    return default;
+                    // The id is released, so the command is handled when it is sent again, and the
+                    // failure goes on to the caller.
+                    await _requestManager.DeleteRequestAsync(message.Id);
+                    throw;
                 }
             }
         }

@@ -81,8 +81,9 @@ namespace Ixdalin.Events.Api.Infrastructure.AutofacModules
             builder.RegisterType<NotificationPipelineAction>()
                    .As<IPipelineAction>();
 
-            // Every type in this assembly is also registered under all its interfaces, so the
-            // types registered above end up registered a second time.
+            // Only the types in this assembly that implement IEventTransformer are taken, each under
+            // all its interfaces; the types registered above implement none, so none is registered
+            // twice.
             builder.RegisterAssemblyTypes(ThisAssembly)
                    .AsImplementedInterfaces()
                    .As<IEventTransformer>();

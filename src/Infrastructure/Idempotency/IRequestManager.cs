@@ -7,5 +7,6 @@ namespace Ixdalin.Events.Infrastructure.Idempotency
     {
         Task<bool> ExistAsync(Guid id);
         Task CreateRequestForCommandAsync<T>(Guid id);
+        Task DeleteRequestAsync(Guid id);
     }
 }

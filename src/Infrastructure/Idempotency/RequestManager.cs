@@ -32,5 +32,11 @@ namespace Ixdalin.Events.Infrastructure.Idempotency
                 "INSERT INTO requests (id, name, time) VALUES (@Id, @Name, @Time)",
                 new { Id = id, Name = typeof(T).Name, Time = DateTimeOffset.UtcNow });
         }
+
+        public async Task DeleteRequestAsync(Guid id)
+        {
+            await using var connection = EventsDatabase.Connect(_connectionStringProvider.ConnectionString);
+            await connection.ExecuteAsync("DELETE FROM requests WHERE id = @Id", new { Id = id });
+        }
     }
 }

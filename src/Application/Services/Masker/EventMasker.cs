@@ -19,6 +19,12 @@ namespace Ixdalin.Events.Api.Application.Services.Masker
                 return value != null && !grantedDivisions.Contains(value, StringComparer.InvariantCultureIgnoreCase);
             }
 
+            // A missing text or value leaves the text as it is.
+            string MaskValue(string text, string value)
+            {
+                return string.IsNullOrEmpty(text) || string.IsNullOrEmpty(value) ? text : text.Replace(value, _maskedValue);
+            }
+
             if (amsEvent == null || grantedDivisions == null) return null;
             // Work on a clone so the cached or stored event keeps its original values.
             var maskedEvent = (AmsEvent) amsEvent.Clone();
@@ -30,8 +36,7 @@ namespace Ixdalin.Events.Api.Application.Services.Masker
             {
                 // Names are cleared from the text before the fields are overwritten; reversing the
                 // order would search for the mask instead of the real values.
-                maskedEvent.Text = maskedEvent.Text.Replace(maskedEvent.AreaId, _maskedValue)
-                    .Replace(maskedEvent.AreaName, _maskedValue);
+                maskedEvent.Text = MaskValue(MaskValue(maskedEvent.Text, maskedEvent.AreaId), maskedEvent.AreaName);
                 maskedEvent.AreaId = _maskedValue;
                 maskedEvent.AreaName = _maskedValue;
                 maskedEvent.AreaClientId = _maskedValue;
@@ -39,9 +44,8 @@ namespace Ixdalin.Events.Api.Application.Services.Masker
 
             if (NoPermissionGranted(maskedEvent.PersonClientId))
             {
-                maskedEvent.Text = maskedEvent.Text.Replace(maskedEvent.PersonId, _maskedValue)
-                    .Replace(maskedEvent.PersonLastName, _maskedValue)
-                    .Replace(maskedEvent.PersonFirstName, _maskedValue);
+                maskedEvent.Text = MaskValue(MaskValue(MaskValue(maskedEvent.Text, maskedEvent.PersonId),
+                    maskedEvent.PersonLastName), maskedEvent.PersonFirstName);
                 maskedEvent.PersonId = _maskedValue;
                 maskedEvent.PersonLastName = _maskedValue;
                 maskedEvent.PersonFirstName = _maskedValue;
