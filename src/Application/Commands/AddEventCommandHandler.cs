@@ -24,7 +24,7 @@ namespace Ixdalin.Events.Api.Application.Commands
         {
             // The command is mapped field by field into the domain event; the argument order must
             // match the order of the NewEvent parameters.
-            var acsEvent =
+            var amsEvent =
             AmsEvent.NewEvent(request.EventGuid,
                               request.ExternId,
                               request.DomainId,
@@ -58,7 +58,7 @@ namespace Ixdalin.Events.Api.Application.Commands
 
             // The pipeline's task is returned directly, so its result and any exception reach the
             // caller unchanged.
-            return _eventPipeline.ProcessAsync(acsEvent, context);
+            return _eventPipeline.ProcessAsync(amsEvent, context);
         }
     }
 }

@@ -33,8 +33,8 @@ namespace Ixdalin.Events.Api.Application.Helpers
 
             // Persons
             var credentialHolderId = ev.CredentialHolderId ?? GetValue(propertyDictionary, "persons.persid", "persid");
-            var firstName = GetValue(propertyDictionary, "persons.lastname", "EventPropertiesKeys.LastName");
-            var lastName = GetValue(propertyDictionary, "persons.firstname", "EventPropertiesKeys.FirstName");
+            var lastName = GetValue(propertyDictionary, "persons.lastname", "EventPropertiesKeys.LastName");
+            var firstName = GetValue(propertyDictionary, "persons.firstname", "EventPropertiesKeys.FirstName");
             var personNo = GetValue(propertyDictionary, "persons.persno");
             var personClientId = GetValue(propertyDictionary, "persons.clientid");
 
@@ -103,8 +103,8 @@ namespace Ixdalin.Events.Api.Application.Helpers
                 displayText,
                 deviceClientId,
                 credentialHolderId,
-                firstName,
                 lastName,
+                firstName,
                 personNo,
                 personClientId,
                 credentialId,

@@ -103,7 +103,7 @@ namespace Ixdalin.Events.Api.Infrastructure.AutoMapper
                 .ForMember(e => e.NextCursor, opt => opt.MapFrom(src => MapCursor(src)));
 
             CreateMap<EventSpecification, AddEventCommand>()
-                .ConvertUsing( spec => MapEventSpecifcation(spec));
+                .ConvertUsing( spec => MapEventSpecification(spec));
 
             // Conversion errors reported by AcsEventMapper are passed to ThrowException, so a bad
             // message fails the mapping instead of yielding a partial command.
@@ -122,7 +122,7 @@ namespace Ixdalin.Events.Api.Infrastructure.AutoMapper
         /// The arguments are passed positionally to the AddEventCommand constructor. Reordering
         /// fields on either side silently swaps values of the same type.
         /// </summary>
-        private static AddEventCommand MapEventSpecifcation(MessageBroker.Contracts.Payloads.EventSpecification spec)
+        private static AddEventCommand MapEventSpecification(MessageBroker.Contracts.Payloads.EventSpecification spec)
         {
             return new AddEventCommand(
                 spec.EventGuid,
