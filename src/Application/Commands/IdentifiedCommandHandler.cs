@@ -42,8 +42,7 @@ namespace Ixdalin.Events.Api.Application.Commands
                 try
                 {
                     // Send inner command to MediatR pipeline for handling
-                    var result = await _mediator.Send(message.Command, cancellationToken);
-                    return result;
+                    return await _mediator.Send(message.Command, cancellationToken);
                 }
                 catch
                 {

@@ -58,16 +58,14 @@ namespace Ixdalin.Events.Api.Application.Helpers
             {
                 if (expirationTime != null)
                 {
-                    {
-                        // The value is read as JSON, so the date must be a quoted JSON string. Any
-                        // parse failure skips the reformatting and goes to the callback.
-                        var dateTimeOffset = JsonConvert.DeserializeObject<DateTimeOffset>(expirationTime);
-                        // force domain key 'expiration-time' to ISO 8601
-                        var isoDate = dateTimeOffset.ToString("o");
-                        // Add throws if "expiration-time" is already present. The catch below
-                        // handles that, and the existing value is then kept unchanged.
-                        propertyDictionary.Add("expiration-time", isoDate);
-                    }
+                    // The value is read as JSON, so the date must be a quoted JSON string. Any
+                    // parse failure skips the reformatting and goes to the callback.
+                    var dateTimeOffset = JsonConvert.DeserializeObject<DateTimeOffset>(expirationTime);
+                    // force domain key 'expiration-time' to ISO 8601
+                    var isoDate = dateTimeOffset.ToString("o");
+                    // Add throws if "expiration-time" is already present. The catch below
+                    // handles that, and the existing value is then kept unchanged.
+                    propertyDictionary.Add("expiration-time", isoDate);
                 }
             }
             catch (Exception ex)
@@ -94,7 +92,7 @@ namespace Ixdalin.Events.Api.Application.Helpers
                 propertyDictionary.Remove(kv.Key);
             }
 
-            var mapped = new AddEventCommand(
+            return new AddEventCommand(
                 ev.EventId,
                 (ev.Offset + 1).ToString(),
                 "ACE",
@@ -119,7 +117,6 @@ namespace Ixdalin.Events.Api.Application.Helpers
                 ev.CreationTime,
                 propertyDictionary,
                 false);
-            return mapped;
         }
 
         private static Dictionary<string, string> GetProperties(AcsEvent ev)
